@@ -75,7 +75,7 @@ namespace ZendeZo.Tests
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
             byte[] image = new byte[200000];
-            new Random(7).NextBytes(image);
+            new Random().NextBytes(image);
             File.WriteAllBytes(Path.Combine(folder, "image.bin"), image);
             // What Browse File's modal dialog leaves behind when image.bin is picked in it.
             typeof(FTPGUI).GetField("loadFileDialog1", BindingFlags.NonPublic | BindingFlags.Instance)
