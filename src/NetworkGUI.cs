@@ -30,7 +30,6 @@ namespace ZendeZo
         public NetworkGUI()
         {
             InitializeComponent();
-            this.MaximizeBox = false;
         }
         #endregion
 
@@ -209,7 +208,6 @@ namespace ZendeZo
             this.dvcLV.Name = "dvcLV";
             this.dvcLV.Size = new Size(539, 200);
             this.dvcLV.TabIndex = 3;
-            this.dvcLV.UseCompatibleStateImageBehavior = false;
             this.dvcLV.View = View.Details;
             // 
             // nameCH
