@@ -95,7 +95,6 @@ namespace ZendeZo
                             // pass skips the prompt.
                             if_Closing = true;
                             ftpClient.Close();
-                            this.Dispose();   
                             return;
                         }
                         catch
