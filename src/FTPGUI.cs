@@ -164,18 +164,15 @@ namespace ZendeZo
             try
             {
                 ftpClient.Close();
-                
-                updtBT.Enabled = false;
-                brwseBT.Enabled = false;
-                cntBTN.Enabled = true;
-                discntBTN.Enabled = false;
-                
             }
-            catch
+            catch (Exception ex)
             {
-                return;
+                Ack(ex.Message);
             }
-
+            updtBT.Enabled = false;
+            brwseBT.Enabled = false;
+            cntBTN.Enabled = true;
+            discntBTN.Enabled = false;
         }
 
         private void brwseBT_Click(object sender, EventArgs e)
