@@ -178,7 +178,9 @@ namespace ZendeZo
         private void brwseBT_Click(object sender, EventArgs e)
         {
             if (loadFileDialog1 == null)
+            {
                 loadFileDialog1 = new OpenFileDialog();
+            }
             // The filter lists only files named image.bin.
             loadFileDialog1.Filter = "Digi Firmware |image.bin";
             loadFileDialog1.FilterIndex = 2;
