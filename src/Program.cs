@@ -17,13 +17,13 @@ namespace ZendeZo
         static void Main()
         {
             // Check for another Instance.
-            bool isAppRunning = false;
+            bool createdNew = false;
             String mutexId = String.Format("BeldeVik Network Configurator");
             // The out value is true only when this call created the named mutex, so a second
             // launch gets false and exits at once.
-            mutex = new Mutex(true, mutexId, out isAppRunning);
+            mutex = new Mutex(true, mutexId, out createdNew);
 
-            if (!isAppRunning)
+            if (!createdNew)
             {
                 return;
             }
