@@ -18,7 +18,7 @@ namespace ZendeZo
         {
             // Check for another Instance.
             bool createdNew = false;
-            String mutexId = String.Format("BeldeVik Network Configurator");
+            String mutexId = "BeldeVik Network Configurator";
             // The out value is true only when this call created the named mutex, so a second
             // launch gets false and exits at once.
             mutex = new Mutex(true, mutexId, out createdNew);
