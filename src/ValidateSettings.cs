@@ -47,7 +47,7 @@ namespace ZendeZo
             int_Network += (UInt32)bytes[2] << 8;
             int_Network += (UInt32)bytes[3];
 
-            return (Convert.ToUInt32(int_Network));
+            return int_Network;
         }
 
         /// <summary>
