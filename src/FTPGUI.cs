@@ -189,7 +189,7 @@ namespace ZendeZo
             {
                 try
                 {
-                    pathTB.Text = Path.GetFullPath(loadFileDialog1.FileName).ToString(); ;
+                    pathTB.Text = Path.GetFullPath(loadFileDialog1.FileName);
                     updtBT.Enabled = true;
 
                 }
