@@ -14,7 +14,7 @@ namespace ZendeZo
         #region VARIABLES
         private OpenFileDialog loadFileDialog1;
         private FtpClient ftpClient;
-        private bool if_Closing;
+        private bool isClosing;
         private IContainer components ;
         private Button brwseBT;
         private TextBox pathTB;
@@ -83,7 +83,7 @@ namespace ZendeZo
         {
             try
             {
-                if (if_Closing != true)
+                if (isClosing != true)
                 {
                     DialogResult result = MessageBox.Show("Are you sure you want to exit.", "Exit",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -93,7 +93,7 @@ namespace ZendeZo
                         {
                             // The flag is set before closing the client so any later FormClosing
                             // pass skips the prompt.
-                            if_Closing = true;
+                            isClosing = true;
                             ftpClient.Close();
                             return;
                         }
