@@ -47,7 +47,7 @@ namespace ZendeZo.Tests
         [Fact]
         public void ReplyThatIsNoDiscoveryReplyIsSkipped()
         {
-            using (UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.4"), 2362)))
+            using (UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.4"), int.Parse(ValidateSettings.UDP_Port))))
             {
                 // Sends the request back: its magic fits, its command is not the reply's.
                 Task.Run(() =>
